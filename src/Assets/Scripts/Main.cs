@@ -107,6 +107,7 @@ public class Main : MonoBehaviour {
 	// spawn enemy units
 	private IEnumerator enemySpawning() {
 		while (true) {
+			unitsEnemy.RemoveAll(delegate(Unit item) { return item == null; }); // the dead don't count
 			Debug.Log("enemySpawning init. Current count: " + unitsEnemy.Count);
 			// spawn while less than desired count
 			while (unitsEnemy.Count < spawnCountMax) {

@@ -156,6 +156,7 @@ public class Unit : MonoBehaviour {
 
 			// fire bullet
 			Transform thisBullet = Instantiate(prefabBullet, transform.position + (transform.right * 0.2f), Quaternion.identity) as Transform;
+			thisBullet.GetComponent<Projectile>().setEnemy(isEnemy);
 
 			// face target
 			if (targetUnit == null) {
@@ -167,7 +168,6 @@ public class Unit : MonoBehaviour {
 			
 			thisBullet.rotation = this.transform.rotation;
 			// add some force to it tho
-			thisBullet.GetComponent<Projectile>().setEnemy(isEnemy);
 			thisBullet.rigidbody2D.AddForce(transform.right*100.0f);
 			audio.Play();
 
