@@ -239,10 +239,18 @@ public class JobTests {
 			Play("wait 5");
 		}
 		Assert.Equal(10, GameObject.FindGameObjectsWithTag("UnitsEnemy").Length);
-		Unit one = main.unitsEnemy[0], two = main.unitsEnemy[1];
-		one.takeDamage(100);
-		two.takeDamage(100);
-		Play("wait 35");
+		Unit one = main.unitsEnemy[0], two = main.unitsEnemy[1], last = main.unitsEnemy[9];
+		// eight fall as a pathing round begins: the list shrinks under it, and the rounds go on
+		FieldInfo target = typeof(Unit).GetField("lastTarget", BindingFlags.NonPublic | BindingFlags.Instance);
+		Until(() => output.ToString().Contains("Current count: 10"), 20);
+		Place(last, 8, -3.5f);
+		Until(() => (Vector3) target.GetValue(last) != last.transform.position, 8);
+		main.unitsEnemy.GetRange(0, 8).ForEach(enemy => enemy.takeDamage(100));
+		Play("wait 3");
+		Place(last, 8, -3.5f);
+		Play("wait 7");
+		Assert.NotEqual(new Vector3(8, -3.5f, 0), last.transform.position);
+		Play("wait 100");
 		Assert.True(one == null && two == null);
 		Assert.Equal(10, GameObject.FindGameObjectsWithTag("UnitsEnemy").Length);
 	}

@@ -470,6 +470,7 @@ public static class Random {
 public static class Mathf {
 	public const float Rad2Deg = (float) (180 / Math.PI);
 
+	public static int Min(int a, int b) => Math.Min(a, b);
 	public static float Round(float f) => (float) Math.Round(f); // half to even
 	public static float Atan2(float y, float x) => (float) Math.Atan2(y, x);
 }

@@ -156,7 +156,7 @@ public class Main : MonoBehaviour {
 
 				unitsEnemy[i].moveTo(targetLoc);
 				yield return new WaitForSeconds(0.2f);
-				i--;
+				i = Mathf.Min(i, unitsEnemy.Count) - 1; // the dead may have been dropped meanwhile
 			}
 		}
 	}
