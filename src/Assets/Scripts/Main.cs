@@ -314,8 +314,8 @@ public class Main : MonoBehaviour {
 
 
 	// Send ^ playerprogress to server
-	public void SendProgress(string mkey, string mval, string mvaltype) {
-		StartCoroutine(SendProgressReq(mkey, mval, mvaltype));
+	public void SendProgress(string mkey, string mval, string mvalType) {
+		StartCoroutine(SendProgressReq(mkey, mval, mvalType));
 	}
 	private IEnumerator SendProgressReq(string mkey, string mval, string mvalType) {
 		// build off user url
